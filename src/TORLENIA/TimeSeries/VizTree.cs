@@ -1966,7 +1966,7 @@ namespace TORLENIA.TimeSeries
 
         private void buttonOption_Click(object sender, System.EventArgs e)
         {
-            Op=new Options(NR_option,NORM);
+            Op=new Options(Op.NR_OPT,Op.NORM);
             Op.Show();
         }
 
