@@ -2184,9 +2184,7 @@ namespace TORLENIA.TimeSeries
         private void buttonRight_Click(object sender, System.EventArgs e)
         {
             scroll++;
-            // The offset is recomputed from the page count, not added to, so a change in
-            // SCROLL_INCREMENT after zooming moves the page grid.
-            start_pos=scroll*SCROLL_INCREMENT;
+            start_pos=start_pos+SCROLL_INCREMENT;
             buttonLeft.Enabled=true;
 
             Plot(curOffset, curWeight);
