@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -302,6 +303,25 @@ namespace TORLENIA.TimeSeries.Tests
 				Assert.Equal("", w.Get<Label>("labelFilename").Text);
 				foreach (string panel in new[] { "pbTS", "pbTree", "pbZoomIn", "pbSubseq" })
 					Assert.Equal(0, Window.Pixels(w.Get<PictureBox>(panel).Image, Color.Red) + Window.Pixels(w.Get<PictureBox>(panel).Image, Color.Blue));
+			}
+		}
+
+		[Fact]
+		public void Job13_PrintDrawsThePlotAndTheTreeOnThePage()
+		{
+			using (Window w = new Window())
+			{
+				w.Open("menuOpen_Click", Window.First());
+				w.ShowTree();
+				Bitmap page = new Bitmap(850, 1100);
+				using (Graphics g = Graphics.FromImage(page))
+				{
+					g.Clear(Color.White);
+					Window.Call(w.Form, "printDoc_PrintPage", null, new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null));
+				}
+				Assert.True(Window.Pixels(page, Color.Red) > 100);
+				Assert.True(Window.Pixels(page, Color.Blue) > 100);
+				Assert.True(Window.Pixels(page.Clone(new Rectangle(0, 0, 100, 1100), page.PixelFormat), Color.Black) == 0);
 			}
 		}
 	}

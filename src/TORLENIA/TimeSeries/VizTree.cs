@@ -156,6 +156,7 @@ namespace TORLENIA.TimeSeries
             this.pbSubseq.Size = new System.Drawing.Size((int)(w*0.35), h-next_top-tree_zm_height-(int)(h*0.115));
 
             pbTree.MouseUp+=new MouseEventHandler(pbTree_MouseUp);
+            printDoc.PrintPage+=new System.Drawing.Printing.PrintPageEventHandler(printDoc_PrintPage);
 
             // end user defined initialization
 
@@ -2047,6 +2048,22 @@ namespace TORLENIA.TimeSeries
             printDialog1.Document=printDoc;
             if(printDialog1.ShowDialog()==DialogResult.OK)
                 printDoc.Print();
+        }
+
+        private void printDoc_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+        {
+            // The file names and the four panels keep their places in the window, scaled to fit the margins.
+            Rectangle m=e.MarginBounds;
+            float scale=Math.Min((float)m.Width/ClientSize.Width, (float)m.Height/ClientSize.Height);
+            e.Graphics.TranslateTransform(m.Left, m.Top);
+            e.Graphics.ScaleTransform(scale, scale);
+            e.Graphics.DrawString(labelFilename.Text, Font, Brushes.Blue, labelFilename.Location);
+            e.Graphics.DrawString(labelFilename2.Text, Font, Brushes.DarkGreen, labelFilename2.Location);
+            foreach(PictureBox pb in new PictureBox[]{pbTS, pbTree, pbZoomIn, pbSubseq})
+            {
+                if(pb.Image!=null)
+                    e.Graphics.DrawImage(pb.Image, pb.Bounds);
+            }
         }
 
         public double[] Normalize(double[] time_series)
