@@ -25,6 +25,25 @@ namespace TORLENIA.TimeSeries.Tests
 		}
 
 		[Fact]
+		public void SaxAndTreeKeepExactValues()
+		{
+			SAX sax = new SAX(4, 4);
+			sax.SetData(new double[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+			sax.SetData(new double[] { 10, 10, 10, 30 });
+			Assert.Equal(15, sax.Mean());
+
+			sax.SetData(new double[30]);
+			Assert.Equal(Math.Sqrt(30) * 1.34, sax.MinDist(new byte[] { 1, 1, 1, 1 }, new byte[] { 4, 4, 4, 4 }), 6);
+
+			Tree t = new Tree(4, 2);
+			t.Insert(new byte[] { 1, 1 }, 0);
+			t.Insert(new byte[] { 2, 1 }, 1);
+			for (int i = 0; i < 3; i++)
+				t.InsertDiff(new byte[] { 1, 1 }, 10 + i);
+			Assert.Equal(2, t.GetMaxWeight());
+		}
+
+		[Fact]
 		public void LoadFileFillsEveryInnerGap()
 		{
 			string file = Window.Data("3 NaN 3 5\nNaN NaN NaN 1\n");

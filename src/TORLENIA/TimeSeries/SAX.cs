@@ -96,9 +96,7 @@ namespace TORLENIA.TimeSeries
 
 		public void SetData(double[] data)
 		{
-			// The buffer only grows. Shorter input leaves old values past its length, and those
-			// values still count toward Length.
-			if (time_series.Length < data.Length)
+			if (time_series.Length != data.Length)
 				time_series = new double[data.Length];
 			Array.Copy(data, 0, time_series, 0, data.Length);
 		}
@@ -197,9 +195,8 @@ namespace TORLENIA.TimeSeries
 					// Symbols start at 1, so subtracting 1 gives the matrix index.
 					dist += dist_matrix[data1[i]-1, data2[i]-1];
 				}
-				// Integer division: the scale factor is the window length divided by the segment
-				// count, with any remainder dropped.
-				dist = Math.Sqrt((time_series.Length/num_seg)*dist);
+				// The scale factor is the window length divided by the segment count.
+				dist = Math.Sqrt(((double)time_series.Length/num_seg)*dist);
 				return dist;
 			}
 

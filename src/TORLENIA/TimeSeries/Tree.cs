@@ -262,10 +262,10 @@ public class Tree {
                 int max = -9999;
                 for(byte i=0; i<branch; i++) {
                         if(root.children[i] != null) {
-                                // The comparison uses the absolute weight, but the value stored is
-                                // the signed weight, so max can end up negative after InsertDiff.
+                                // Weights can be negative after InsertDiff, so the largest
+                                // absolute weight is kept.
                                 if(System.Math.Abs(root.children[i].weight) > max)
-                                        max = root.children[i].weight;
+                                        max = System.Math.Abs(root.children[i].weight);
                         }
                 }
                 return max;
