@@ -118,5 +118,27 @@ namespace TORLENIA.TimeSeries.Tests
 				Assert.Equal(top.Select(s => (byte)(s * 100)), paths.Cast<byte[]>().Select(p => p[0]));
 			}
 		}
+
+		[Fact]
+		public void PredictKeepsTheFractionOfTheScaledCount()
+		{
+			// 12 was never seen; 1 starts 3 of 20 words, 2 ends 4 of them, and the second series is 3 times longer: 1.8.
+			Tree t = new Tree(2, 2);
+			for (int i = 0; i < 20; i++)
+				t.Insert(i < 3 ? new byte[] { 1, 1 } : i < 7 ? new byte[] { 2, 2 } : new byte[] { 2, 1 }, i);
+			t.Predict(20, 60);
+			Assert.Equal(-1, t.GetNode(new byte[] { 1, 2 }).expected);
+		}
+
+		[Fact]
+		public void PredictRetriesWithShorterWindows()
+		{
+			// 1121 was never seen, nor 112, but 11, 12 and 21 were: 2*3*3/(5*3) = 1.2.
+			Tree t = new Tree(2, 4);
+			for (int i = 0; i < 5; i++)
+				t.Insert(i < 2 ? new byte[] { 1, 1, 1, 1 } : new byte[] { 2, 1, 2, 1 }, i);
+			t.Predict(5, 5);
+			Assert.Equal(-1, t.GetNode(new byte[] { 1, 1, 2, 1 }).expected);
+		}
 	}
 }

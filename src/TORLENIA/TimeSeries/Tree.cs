@@ -187,11 +187,7 @@ public class Tree {
                                         temp2 = temp2.parent;
                                 }
                                 acount = CountSubstring(1,1,path);
-                                // Integer arithmetic: temp.expected * acount is divided by
-                                // totalCount before ratio is applied, so any product smaller than
-                                // totalCount truncates to zero. With expected 3, acount 4 and
-                                // totalCount 20, the result is 12/20 = 0 regardless of ratio.
-                                temp.children[i].expected = (int)((temp.expected * 
+                                temp.children[i].expected = (int)(((double)temp.expected * 
                                             acount/totalCount*ratio));
                             }
                             else {
@@ -236,10 +232,11 @@ public class Tree {
                                         }
                                         if(j>0)  pcount *= CountSubstring(j,j+length-1,path);
                                 }// end of for
-                                found = true;
+                                if(acount != 0)
+                                    found = true;
                             }// end of while
                             if(pcount != 0)
-                                temp.children[i].expected = (int)(acount/pcount*ratio);
+                                temp.children[i].expected = (int)((double)acount/pcount*ratio);
                         }// end of predict a node not recorded
                         // Predicted nodes keep expected at zero or below. CountSubstring skips any
                         // path that passes through a node whose expected is negative, and
