@@ -90,14 +90,24 @@ namespace TORLENIA.TimeSeries.Tests
 			return m.Invoke(o, args);
 		}
 
-		/// <summary>Writes a series to a temp file, one line of space separated numbers per ten points.</summary>
+		/// <summary>The temp folder of this run's data files, emptied when the run starts.</summary>
+		static readonly string Folder = Path.Combine(Path.GetTempPath(), "viztree-tests");
+
+		static Window()
+		{
+			if (Directory.Exists(Folder))
+				Directory.Delete(Folder, true);
+			Directory.CreateDirectory(Folder);
+		}
+
 		public static string Data(string text)
 		{
-			string file = Path.Combine(Path.GetTempPath(), "viztree-" + Guid.NewGuid().ToString("N") + ".txt");
+			string file = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, text);
 			return file;
 		}
 
+		/// <summary>Writes a series to a data file, one line of space separated numbers per ten points.</summary>
 		public static string Series(int length, Func<int, double> f)
 		{
 			var lines = Enumerable.Range(0, (length + 9) / 10).Select(l => string.Join(" ",
