@@ -88,6 +88,7 @@ namespace TORLENIA.TimeSeries.Tests
 				w.Answer("buttonShowTree_Click");
 				Assert.Null(w.Get<Tree>("t"));
 
+				w.Get<TextBox>("txtWindowLen").Text = "32";
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
 				Tree t = w.Get<Tree>("t");
@@ -95,6 +96,15 @@ namespace TORLENIA.TimeSeries.Tests
 				Assert.InRange(words, 2, 400 - 32);
 				Assert.Equal(words, t.Root.children.Where(c => c != null).Sum(c => c.weight));
 				Assert.Equal(4, t.Depth);
+
+				Node leaf = Heaviest(Heaviest(Heaviest(Heaviest(t.Root))));
+				byte[] word = { leaf.parent.parent.parent.data, leaf.parent.parent.data, leaf.parent.data, leaf.data };
+				SAX sax = new SAX(4, 4);
+				foreach (int o in leaf.offset)
+				{
+					sax.SetData(w.Get<ArrayList>("alData").GetRange(o, 32).Cast<double>().ToArray());
+					Assert.Equal(word, sax.ConvertSAX(true));
+				}
 				Assert.True(Window.Pixels(w.Get<PictureBox>("pbTree").Image, Color.Red) > 100);
 			}
 		}
@@ -198,7 +208,7 @@ namespace TORLENIA.TimeSeries.Tests
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
 				Node c = Heaviest(w.Get<Tree>("t").Root), cc = Heaviest(c);
-				w.Mouse("pbTree_MouseUp", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
+				w.Mouse("pbTree", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
 
 				Assert.Same(cc.offset, w.Get<ArrayList>("curOffset"));
 				Assert.True(Window.Pixels(w.Get<PictureBox>("pbSubseq").Image, Color.Blue) > 0);
@@ -209,7 +219,7 @@ namespace TORLENIA.TimeSeries.Tests
 				cc = w.Get<Tree>("t").Root.children.SelectMany(n => n.children)
 					.Where(n => n.offset.Count > Math.Abs(n.weight)).OrderByDescending(n => n.offset.Count).First();
 				c = cc.parent;
-				w.Mouse("pbTree_MouseUp", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
+				w.Mouse("pbTree", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
 
 				Assert.Same(cc.offset, w.Get<ArrayList>("curOffset"));
 				Bitmap subseq = (Bitmap)w.Get<PictureBox>("pbSubseq").Image;
@@ -229,16 +239,16 @@ namespace TORLENIA.TimeSeries.Tests
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
 				Node c = Heaviest(w.Get<Tree>("t").Root);
-				w.Mouse("pbTree_MouseUp", c.x, c.y);
+				w.Mouse("pbTree", c.x, c.y);
 				Assert.Equal(new[] { c.data }, w.Get<byte[]>("pathZoomedIn"));
 				Assert.True(Window.Pixels(w.Get<PictureBox>("pbZoomIn").Image, Color.Red) > 0);
 
 				Node cc = Heaviest(c);
-				w.Mouse("pbZoomIn_MouseUp", cc.x_tmp, cc.y_tmp);
+				w.Mouse("pbZoomIn", cc.x_tmp, cc.y_tmp);
 				Assert.Equal(new[] { c.data, cc.data }, w.Get<byte[]>("pathZoomedIn"));
 
 				Node ccc = Heaviest(cc);
-				w.Mouse("pbZoomIn_MouseUp", (cc.x_tmp + ccc.x_tmp) / 2, (cc.y_tmp + ccc.y_tmp) / 2 + 1);
+				w.Mouse("pbZoomIn", (cc.x_tmp + ccc.x_tmp) / 2, (cc.y_tmp + ccc.y_tmp) / 2 + 1);
 				Assert.Same(ccc.offset, w.Get<ArrayList>("curOffset"));
 				Assert.True(Window.Pixels(w.Get<PictureBox>("pbSubseq").Image, Color.Blue) > 0);
 			}
@@ -252,7 +262,7 @@ namespace TORLENIA.TimeSeries.Tests
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
 				Node c = Heaviest(w.Get<Tree>("t").Root);
-				w.Mouse("pbTree_MouseUp", (c.x + Heaviest(c).x) / 2, (c.y + Heaviest(c).y) / 2 + 1);
+				w.Mouse("pbTree", (c.x + Heaviest(c).x) / 2, (c.y + Heaviest(c).y) / 2 + 1);
 				ArrayList highlight = w.Get<ArrayList>("curOffset");
 
 				Assert.False(w.Get<Button>("buttonRight").Enabled);
@@ -317,7 +327,7 @@ namespace TORLENIA.TimeSeries.Tests
 				using (Graphics g = Graphics.FromImage(page))
 				{
 					g.Clear(Color.White);
-					Window.Call(w.Form, "printDoc_PrintPage", null, new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null));
+					Window.Call(w.Get<PrintDocument>("printDoc"), "OnPrintPage", new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null));
 				}
 				Assert.True(Window.Pixels(page, Color.Red) > 100);
 				Assert.True(Window.Pixels(page, Color.Blue) > 100);

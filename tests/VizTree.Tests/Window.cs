@@ -42,9 +42,10 @@ namespace TORLENIA.TimeSeries.Tests
 			Call(Form, handler, null, EventArgs.Empty);
 		}
 
-		public void Mouse(string handler, double x, double y)
+		/// <summary>A click released on a panel, raised through the panel's MouseUp event.</summary>
+		public void Mouse(string panel, double x, double y)
 		{
-			Call(Form, handler, null, new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(x), (int)Math.Round(y), 0));
+			Call(Get<PictureBox>(panel), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(x), (int)Math.Round(y), 0));
 		}
 
 		/// <summary>Runs a handler that opens a modal dialog, and presses that dialog's default button.</summary>
