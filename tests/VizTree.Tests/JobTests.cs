@@ -311,6 +311,7 @@ namespace TORLENIA.TimeSeries.Tests
 				Assert.True(w.Get<Options>("Op").NORM);
 				Assert.False(w.Get<GroupBox>("groupBoxParam").Enabled);
 				Assert.Equal("", w.Get<Label>("labelFilename").Text);
+				w.Mouse("pbTree", w.Get<PictureBox>("pbTree").Width / 3, w.Get<PictureBox>("pbTree").Height / 2);
 				foreach (string panel in new[] { "pbTS", "pbTree", "pbZoomIn", "pbSubseq" })
 					Assert.Equal(0, Window.Pixels(w.Get<PictureBox>(panel).Image, Color.Red) + Window.Pixels(w.Get<PictureBox>(panel).Image, Color.Blue));
 			}

@@ -188,6 +188,7 @@ namespace TORLENIA.TimeSeries
             start_pos=0;
             zoom_level=0;
             curWeight=0;
+            t=null;
 
             comboAlphabet.SelectedIndex=2;
             txtNumSeg.Text="4";
