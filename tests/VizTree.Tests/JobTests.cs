@@ -21,14 +21,17 @@ namespace TORLENIA.TimeSeries.Tests
 		public void Job01_StartShowsTheMainWindow()
 		{
 			VizTree shown = null;
-			bool paramsEnabled = true;
+			bool paramsEnabled = true, fits = false;
 			Timer timer = new Timer();
 			timer.Interval = 200;
 			timer.Tick += delegate
 			{
 				timer.Stop();
 				shown = Application.OpenForms.OfType<VizTree>().First();
-				paramsEnabled = ((GroupBox)Window.Field(shown, "groupBoxParam")).Enabled;
+				GroupBox param = (GroupBox)Window.Field(shown, "groupBoxParam");
+				paramsEnabled = param.Enabled;
+				Rectangle screen = SystemInformation.WorkingArea;
+				fits = param.Right <= screen.Width && ((Control)Window.Field(shown, "pbSubseq")).Bottom <= screen.Height;
 				shown.Close();
 			};
 			timer.Start();
@@ -39,6 +42,7 @@ namespace TORLENIA.TimeSeries.Tests
 			foreach (string panel in new[] { "pbTS", "pbTree", "pbZoomIn", "pbSubseq" })
 				Assert.True(((PictureBox)Window.Field(shown, panel)).Width > 0);
 			Assert.False(paramsEnabled);
+			Assert.True(fits);
 		}
 
 		[Fact]

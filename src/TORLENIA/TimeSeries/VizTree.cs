@@ -158,6 +158,9 @@ namespace TORLENIA.TimeSeries
             pbTree.MouseUp+=new MouseEventHandler(pbTree_MouseUp);
             printDoc.PrintPage+=new System.Drawing.Printing.PrintPageEventHandler(printDoc_PrintPage);
 
+            // The layout above already fits the screen, so it is not scaled again for the font.
+            AutoScale=false;
+
             // end user defined initialization
 
             Initialize();
