@@ -17,6 +17,12 @@ namespace TORLENIA.TimeSeries.Tests
 			return n.children.Where(c => c != null).OrderByDescending(c => c.offset.Count).First();
 		}
 
+		/// <summary>Clicks the main tree just off the middle of the branch from a node's parent to it.</summary>
+		static void ClickBranch(Window w, Node n)
+		{
+			w.Mouse("pbTree", (n.parent.x + n.x) / 2, (n.parent.y + n.y) / 2 + 1);
+		}
+
 		[Fact]
 		public void Job01_StartShowsTheMainWindow()
 		{
@@ -211,8 +217,8 @@ namespace TORLENIA.TimeSeries.Tests
 			{
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
-				Node c = Heaviest(w.Get<Tree>("t").Root), cc = Heaviest(c);
-				w.Mouse("pbTree", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
+				Node cc = Heaviest(Heaviest(w.Get<Tree>("t").Root));
+				ClickBranch(w, cc);
 
 				Assert.Same(cc.offset, w.Get<ArrayList>("curOffset"));
 				Assert.True(Window.Pixels(w.Get<PictureBox>("pbSubseq").Image, Color.Blue) > 0);
@@ -222,8 +228,7 @@ namespace TORLENIA.TimeSeries.Tests
 				w.ShowTree();
 				cc = w.Get<Tree>("t").Root.children.SelectMany(n => n.children)
 					.Where(n => n.offset.Count > Math.Abs(n.weight)).OrderByDescending(n => n.offset.Count).First();
-				c = cc.parent;
-				w.Mouse("pbTree", (c.x + cc.x) / 2, (c.y + cc.y) / 2 + 1);
+				ClickBranch(w, cc);
 
 				Assert.Same(cc.offset, w.Get<ArrayList>("curOffset"));
 				Bitmap subseq = (Bitmap)w.Get<PictureBox>("pbSubseq").Image;
@@ -265,8 +270,7 @@ namespace TORLENIA.TimeSeries.Tests
 			{
 				w.Open("menuOpen_Click", Window.First());
 				w.ShowTree();
-				Node c = Heaviest(w.Get<Tree>("t").Root);
-				w.Mouse("pbTree", (c.x + Heaviest(c).x) / 2, (c.y + Heaviest(c).y) / 2 + 1);
+				ClickBranch(w, Heaviest(Heaviest(w.Get<Tree>("t").Root)));
 				ArrayList highlight = w.Get<ArrayList>("curOffset");
 
 				Assert.False(w.Get<Button>("buttonRight").Enabled);
