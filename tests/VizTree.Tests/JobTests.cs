@@ -294,6 +294,13 @@ namespace TORLENIA.TimeSeries.Tests
 					w.Click("buttonZoomOut_Click");
 				Assert.Equal(0, w.Get<int>("zoom_level"));
 				Assert.False(w.Get<Button>("buttonRight").Enabled);
+
+				// A file opened after scrolling is plotted from its start.
+				w.Click("buttonZoomIn_Click");
+				w.Click("buttonRight_Click");
+				w.Open("menuOpen_Click", Window.Series(50, i => i % 7));
+				Assert.Equal(0, w.Get<int>("start_pos"));
+				Assert.True(Window.Pixels(w.Get<PictureBox>("pbTS").Image, Color.Blue) > 0);
 			}
 		}
 

@@ -588,6 +588,7 @@ namespace TORLENIA.TimeSeries
                 buttonLeft.Enabled=false;
                 SCROLL_INCREMENT=100;
                 scroll=0;
+                start_pos=0;
                 // The scale fits the longer of the two loaded series into 98% of the plot width.
                 // Example: width 600 and 1000 points give 0.588 px per point.
                 plot_scale=(pbTS.Width*0.98)/max_len;
@@ -1994,6 +1995,7 @@ namespace TORLENIA.TimeSeries
                 buttonLeft.Enabled=false;
                 SCROLL_INCREMENT=100;
                 scroll=0;
+                start_pos=0;
                 plot_scale=(pbTS.Width*0.98)/max_len;
                 Plot(highlight,0);
                 
@@ -2030,6 +2032,7 @@ namespace TORLENIA.TimeSeries
                 buttonLeft.Enabled=false;
                 SCROLL_INCREMENT=100;
                 scroll=0;
+                start_pos=0;
                 plot_scale=(pbTS.Width*0.98)/max_len;
                 Plot(highlight,0);
 
