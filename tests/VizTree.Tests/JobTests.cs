@@ -97,6 +97,9 @@ namespace TORLENIA.TimeSeries.Tests
 				w.Get<TextBox>("txtWindowLen").Text = "21";
 				w.Answer("buttonShowTree_Click");
 				Assert.Null(w.Get<Tree>("t"));
+				w.Get<TextBox>("txtWindowLen").Text = "";
+				w.Answer("buttonShowTree_Click");
+				Assert.Null(w.Get<Tree>("t"));
 
 				w.Get<TextBox>("txtWindowLen").Text = "32";
 				w.Open("menuOpen_Click", Window.First());

@@ -927,7 +927,14 @@ namespace TORLENIA.TimeSeries
         private void buttonShowTree_Click(object sender, System.EventArgs e)
         {
             this.Cursor=Cursors.WaitCursor;
-            window_len=Convert.ToInt16(txtWindowLen.Text);
+            short len, seg;
+            if(!Int16.TryParse(txtWindowLen.Text, out len) || !Int16.TryParse(txtNumSeg.Text, out seg))
+            {
+                MessageBox.Show("Sliding window length and number of symbols must be whole numbers","My Application",MessageBoxButtons.OK,MessageBoxIcon.Information);
+                this.Cursor=Cursors.Default;
+                return;
+            }
+            window_len=len;
 
             // A window longer than the series would leave no subsequence to symbolize.
             if(window_len>alData.Count)
@@ -936,7 +943,7 @@ namespace TORLENIA.TimeSeries
                 this.Cursor=Cursors.Default;
                 return;
             }
-            num_seg=Convert.ToInt16(txtNumSeg.Text);
+            num_seg=seg;
 
             REDRAW=false;
 
