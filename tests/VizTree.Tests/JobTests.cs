@@ -66,6 +66,12 @@ namespace TORLENIA.TimeSeries.Tests
 				foreach (string c in new[] { "groupBoxParam", "buttonShowTree", "buttonZoomIn", "buttonReset" })
 					Assert.True(w.Get<Control>(c).Enabled, c);
 				Assert.True(w.Get<MenuItem>("menuAdd").Enabled);
+
+				// An all-negative series keeps its top inside the plot.
+				w.Open("menuOpen_Click", Window.Series(20, i => i % 2 == 0 ? -10 : -20));
+				Bitmap plot = (Bitmap)w.Get<PictureBox>("pbTS").Image;
+				Assert.True(Window.Pixels(plot, Color.Blue) > 0);
+				Assert.Equal(0, Window.Pixels(plot.Clone(new Rectangle(0, 0, plot.Width, 3), plot.PixelFormat), Color.Blue));
 			}
 		}
 

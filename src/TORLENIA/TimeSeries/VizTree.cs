@@ -769,9 +769,9 @@ namespace TORLENIA.TimeSeries
 
             double max=GetMax(data);
 
-            // Pads the range by 5% of the extremes so the line does not touch the border. The sign
-            // check moves min downward whether it is positive or negative.
-            max+=max*0.05;
+            // Pads the range by 5% of the extremes so the line does not touch the border. Math.Abs
+            // and the sign check move max upward and min downward whether they are positive or negative.
+            max+=Math.Abs(max)*0.05;
             double min=GetMin(data);
 
             if(min>0)
