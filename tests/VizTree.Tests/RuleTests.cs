@@ -68,6 +68,14 @@ namespace TORLENIA.TimeSeries.Tests
 		}
 
 		[Fact]
+		public void MonotonicWordsNeverTurn()
+		{
+			SAX sax = new SAX(4, 4);
+			Assert.True(sax.IsMonotonic(new byte[] { 1, 1, 2, 4 }));
+			Assert.False(sax.IsMonotonic(new byte[] { 1, 3, 3, 2 }));
+		}
+
+		[Fact]
 		public void InsertCountsWeightsAndOffsetsOnEveryLevel()
 		{
 			Tree t = new Tree(4, 2);

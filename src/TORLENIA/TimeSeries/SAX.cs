@@ -276,7 +276,9 @@ namespace TORLENIA.TimeSeries
 					if (current != last && current != EQUAL && last != EQUAL)
 						return false;
 
-					last = current;
+					// A flat step keeps the direction seen before it.
+					if (current != EQUAL)
+						last = current;
 				}
 
 				return true;
