@@ -178,7 +178,7 @@ public class Tree {
                             Node temp2 = temp.children[i];
                             p = temp.children[i].depth-1;
                             if(temp.children[i].depth == 1)
-                                temp.expected = 1; // prediction for the root node
+                                temp.children[i].expected = 1; // prediction for a child of the root
                             else if(temp.children[i].depth == 2) {
                                 temp2 = temp.children[i];
                                 while(temp2 != root) { // extracting nodes in the path
