@@ -143,12 +143,12 @@ namespace TORLENIA.TimeSeries.Tests
 		[Fact]
 		public void PredictRetriesWithShorterWindows()
 		{
-			// 1121 was never seen, nor 112, but 11, 12 and 21 were: 2*3*3/(5*3) = 1.2.
+			// 1121 was never seen, nor 112, but 11, 12 and 21 were: 2*3*3/(5*3) = 1.2, and 6 for a series 5 times longer.
 			Tree t = new Tree(2, 4);
 			for (int i = 0; i < 5; i++)
 				t.Insert(i < 2 ? new byte[] { 1, 1, 1, 1 } : new byte[] { 2, 1, 2, 1 }, i);
-			t.Predict(5, 5);
-			Assert.Equal(-1, t.GetNode(new byte[] { 1, 1, 2, 1 }).expected);
+			t.Predict(5, 25);
+			Assert.Equal(-6, t.GetNode(new byte[] { 1, 1, 2, 1 }).expected);
 		}
 	}
 }
