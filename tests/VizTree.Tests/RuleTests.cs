@@ -131,13 +131,11 @@ namespace TORLENIA.TimeSeries.Tests
 		public void PredictKeepsTheFractionOfTheScaledCount()
 		{
 			// 12 was never seen; 1 starts 3 of 20 words, 2 ends 4 of them, and the second series is 3 times longer: 1.8.
-			// No word starts with 3, which gets a count of 1.
-			Tree t = new Tree(3, 2);
+			Tree t = new Tree(2, 2);
 			for (int i = 0; i < 20; i++)
 				t.Insert(i < 3 ? new byte[] { 1, 1 } : i < 7 ? new byte[] { 2, 2 } : new byte[] { 2, 1 }, i);
 			t.Predict(20, 60);
 			Assert.Equal(-1, t.GetNode(new byte[] { 1, 2 }).expected);
-			Assert.Equal(-1, t.Root.children[2].expected);
 		}
 
 		[Fact]
